@@ -164,17 +164,17 @@ var urlBase = '" + UrlResolver.ResolveUrl("~/CMSPages/GetResource.ashx?dynamic=1
         /// Calls client-side LESS compiler using JavaScript engine.
         /// </summary>
         /// <param name="eventArgs">CSS preprocessing event args.</param>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private static string ParseCss(CssEventArgs eventArgs)
         {
             string result = String.Empty;            
             try
             {
-                // Engine creation and loading of the compiler scripts are not synchronized, so
-                // concurrent first calls may both run this setup.
+                // The method is synchronized, so the setup runs once and requests never use the
+                // engine at the same time.
                 if (engine == null)
                 {                    
                     engine = new ScriptEngine();
-                    engine.EnableDebugging = false;
                     engine.ForceStrictMode = true;
                     engine.SetGlobalValue("StylesheetLoader", new StylesheetLoader(engine));                   
                 }
@@ -196,13 +196,13 @@ var urlBase = '" + UrlResolver.ResolveUrl("~/CMSPages/GetResource.ashx?dynamic=1
                 }
 
                 var returnedObject = engine.CallGlobalFunction("GetCss", eventArgs.Code);
-                // A returned error object is read by position from its inline properties using the
+                // A returned error object is read by position from its own properties using the
                 // ERRORTYPE, MESSAGE and LINE indexes; a null slot becomes 0 or an empty string.
                 if (returnedObject is ObjectInstance &&
                      (((ObjectInstance)returnedObject).Prototype is ErrorInstance))
                 {
                     ObjectInstance error = (ObjectInstance)returnedObject;
-                    object[] values = (object[])error.InlinePropertyValues;
+                    object[] values = error.Properties.Select(p => p.Value).ToArray();
                     Int32 errorLineNumber = Convert.ToInt32(values[LINE] != Null.Value ? values[LINE] : null);
                     string errorMessage = Convert.ToString(values[MESSAGE] != Null.Value ? values[MESSAGE] : null);
                     string errorType = Convert.ToString(values[ERRORTYPE] != Null.Value ? values[ERRORTYPE] : null);
@@ -241,8 +241,8 @@ var urlBase = '" + UrlResolver.ResolveUrl("~/CMSPages/GetResource.ashx?dynamic=1
             // Remove .less from the end of the string caused by @import lines referencing other stylesheets
             if (cssCodeName.EndsWith(".less", StringComparison.OrdinalIgnoreCase))
             {
-                // Everything from the first ".less" on is cut, so "base.less" becomes "base".
-                cssCodeName = cssCodeName.Substring(0, cssCodeName.IndexOf(".less", StringComparison.OrdinalIgnoreCase));
+                // Only the trailing ".less" is cut, so "my.lessons.less" becomes "my.lessons".
+                cssCodeName = cssCodeName.Substring(0, cssCodeName.LastIndexOf(".less", StringComparison.OrdinalIgnoreCase));
             }
             
             CssStylesheetInfo lessStylesheetInfo = CssStylesheetInfoProvider.GetCssStylesheetInfo(cssCodeName);

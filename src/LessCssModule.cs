@@ -1,6 +1,8 @@
 using CMS.Core;
 using CMS.DataEngine;
 
+[assembly: CMS.RegisterModule(typeof(CMS.LessCss.LessCssModule))]
+
 namespace CMS.LessCss
 {
     public class LessCssModuleMetadata : ModuleMetadata
