@@ -16,17 +16,17 @@ namespace CMS.Base
 
 namespace CMS.IO
 {
-    // Paths may be written with backslashes; they are mapped to this system's separator.
     public static class Path
     {
         public static string Combine(string path1, string path2)
         {
-            return System.IO.Path.Combine(path1, path2).Replace('\\', System.IO.Path.DirectorySeparatorChar);
+            return System.IO.Path.Combine(path1, path2);
         }
     }
 
     public static class File
     {
+        // Paths may be written with backslashes; they are mapped to this system's separator.
         public static string ReadAllText(string path)
         {
             return System.IO.File.ReadAllText(path.Replace('\\', System.IO.Path.DirectorySeparatorChar));
