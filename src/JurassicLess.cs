@@ -118,8 +118,8 @@ var urlBase = '" + UrlResolver.ResolveUrl("~/CMSPages/GetResource.ashx?dynamic=1
             if (RequestHelper.IsPostBack())
             {
                 // If post back is in progress then client-side JavaScript must be added as inline script because it won't be executed if the script is in include file                   
-                string jsCode = Path.Combine(CMS.Base.SystemContext.WebApplicationPhysicalPath, JavaScriptFilesRelativePhysicalPath + "\\lessclientside.js");
-                string scriptCode = File.ReadAllText(jsCode);
+                string jsFilePath = Path.Combine(CMS.Base.SystemContext.WebApplicationPhysicalPath, JavaScriptFilesRelativePhysicalPath + "\\lessclientside.js");
+                string scriptCode = File.ReadAllText(jsFilePath);
                 ScriptHelper.RegisterStartupScript(currentPage, typeof(string), "LessClientSideInline", scriptCode, true); 
             }
             else
