@@ -110,11 +110,9 @@ namespace CMS.LessCss
             // base, so the query must end with "stylesheetname=".
             string registerScript = @"
 var urlBase = '" + UrlResolver.ResolveUrl("~/CMSPages/GetResource.ashx?dynamic=1&enableminification=0&resolveclienturls=0&stylesheetname=") + @"';";
-            // register gloal variable for getting other CSS
+            // register global variable for getting other CSS
             ScriptHelper.RegisterClientScriptBlock(currentPage, typeof(string), "GetCss", registerScript, true);
 
-            // Script includes are not executed after a postback, so the file's content is emitted
-            // inline instead.
             if (RequestHelper.IsPostBack())
             {
                 // If post back is in progress then client-side JavaScript must be added as inline script because it won't be executed if the script is in include file                   
@@ -206,7 +204,7 @@ var urlBase = '" + UrlResolver.ResolveUrl("~/CMSPages/GetResource.ashx?dynamic=1
                     Int32 errorLineNumber = Convert.ToInt32(values[LINE] != Null.Value ? values[LINE] : null);
                     string errorMessage = Convert.ToString(values[MESSAGE] != Null.Value ? values[MESSAGE] : null);
                     string errorType = Convert.ToString(values[ERRORTYPE] != Null.Value ? values[ERRORTYPE] : null);
-                    eventArgs.ErrorMessage = String.Format("{0} error: {1}. Line {2}", errorType, errorMessage, (errorLineNumber));
+                    eventArgs.ErrorMessage = String.Format("{0} error: {1}. Line {2}", errorType, errorMessage, errorLineNumber);
                 }
                 else
                 {
